@@ -62,9 +62,5 @@ void DrawWindow()
     Listing_Standard.Drawn.ForEach(Console.WriteLine);
 }
 
-IEnumerable<XmlElement> Read(string folder) => Directory.GetFiles(Path.Combine(args[0], folder), "*.xml").Order().SelectMany(file =>
-{
-    XmlDocument doc = new XmlDocument();
-    doc.Load(file);
-    return doc.DocumentElement.ChildNodes.OfType<XmlElement>();
-});
+IEnumerable<XmlElement> Read(string folder) => Directory.GetFiles(Path.Combine(args[0], folder), "*.xml").Order()
+    .SelectMany(file => XmlObjects.Load(file).ChildNodes.OfType<XmlElement>());

@@ -28,13 +28,8 @@ namespace Verse
         {
             if (this.modSettings == null)
             {
-                XmlDocument doc = new XmlDocument();
-                if (File.Exists(this.SettingsFile))
-                {
-                    doc.Load(this.SettingsFile);
-                }
                 this.modSettings = new T();
-                Scribe_Values.node = doc.DocumentElement;
+                Scribe_Values.node = File.Exists(this.SettingsFile) ? XmlObjects.Load(this.SettingsFile) : null;
                 this.modSettings.ExposeData();
             }
             return (T)this.modSettings;
@@ -93,9 +88,7 @@ namespace Verse
         {
             foreach (string file in Directory.GetFiles(Path.Combine(content.RootDir, "Languages/English/Keyed"), "*.xml"))
             {
-                XmlDocument doc = new XmlDocument();
-                doc.Load(file);
-                foreach (XmlElement entry in doc.DocumentElement.ChildNodes.OfType<XmlElement>())
+                foreach (XmlElement entry in XmlObjects.Load(file).ChildNodes.OfType<XmlElement>())
                 {
                     Translator.keyed[entry.Name] = entry.InnerText;
                 }

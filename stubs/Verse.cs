@@ -128,6 +128,13 @@ namespace Verse
     {
         public static readonly List<Def> Defs = new List<Def>();
 
+        public static XmlElement Load(string file)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            return doc.DocumentElement;
+        }
+
         // Makes each def before filling any, so that a def-typed field can name any def by defName.
         public static void LoadDefs(XmlDocument doc)
         {

@@ -108,6 +108,7 @@ public class SettingsTests
         Assert.Equal(new[] { "[x] Compatibility mode - Switches the mod's patches to their compatibility branch." }, Listing_Standard.Drawn);
         Assert.True(settings.CompatabilityMode);
         mod.WriteSettings();
+        Assert.Equal("True", XmlObjects.Load(Directory.GetFiles(folder).Single())["RSR2_CompatabilityMode"].InnerText);
         Assert.True(Start(folder).CompatabilityMode);
         Assert.False(Start(folder + "new").CompatabilityMode);
     }
