@@ -102,7 +102,6 @@ public class SettingsTests
         string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         RandomisedStoneRefinery_Settings settings = Start(folder);
         RandomisedStoneRefinery_Mod mod = LoadedModManager.GetMod<RandomisedStoneRefinery_Mod>();
-        mod.DoSettingsWindowContents(new Rect());
         Listing_Standard.ClickRow = 0;
         mod.DoSettingsWindowContents(new Rect());
         Assert.Equal(new[] { "[x] Compatibility mode - Switches the mod's patches to their compatibility branch." }, Listing_Standard.Drawn);
