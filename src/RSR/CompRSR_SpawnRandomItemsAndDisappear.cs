@@ -43,7 +43,7 @@ namespace RSR
                 var thingDef = DefDatabase<ThingDef>.AllDefsListForReading.RandomElementByWeight(x => x.deepCommonality);
 
 
-                System.Random lrandom = new System.Random();
+                System.Random lrandom = random;
                 // Value budget for this drop; Random.Next excludes the upper bound, so the
                 // defaults give 200 to 499.
                 int    lvalue = lrandom.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
@@ -85,7 +85,7 @@ namespace RSR
                     var thingDef = DefDatabase<ThingDef>.AllDefsListForReading.RandomElementByWeight(x => x.deepCommonality);
 
 
-                    System.Random lrandom = new System.Random();
+                    System.Random lrandom = random;
                     int lvalue = lrandom.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
 
                     if ((int)thingDef.BaseMarketValue > 0 && thingDef.thingCategories.Contains(ThingCategoryDefOf.ResourcesRaw))
