@@ -120,7 +120,14 @@ namespace Verse
         {
             List<T> items = source.Where(x => weightSelector(x) > 0).ToList();
             double roll = random.NextDouble() * items.Sum(x => (double)weightSelector(x));
-            return items.SkipWhile(x => (roll -= weightSelector(x)) >= 0).DefaultIfEmpty(items.LastOrDefault()).First();
+            foreach (T item in items)
+            {
+                if ((roll -= weightSelector(item)) < 0)
+                {
+                    return item;
+                }
+            }
+            return items.LastOrDefault();
         }
     }
 
