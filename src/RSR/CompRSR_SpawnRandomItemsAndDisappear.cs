@@ -43,10 +43,9 @@ namespace RSR
                 var thingDef = DefDatabase<ThingDef>.AllDefsListForReading.RandomElementByWeight(x => x.deepCommonality);
 
 
-                System.Random lrandom = random;
                 // Value budget for this drop; Random.Next excludes the upper bound, so the
                 // defaults give 200 to 499.
-                int    lvalue = lrandom.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
+                int    lvalue = random.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
 
                 // Market value is truncated to an int, so values below 1 count as 0. Those defs,
                 // and any def outside the raw resources category, get only the single unit placed
@@ -85,8 +84,7 @@ namespace RSR
                     var thingDef = DefDatabase<ThingDef>.AllDefsListForReading.RandomElementByWeight(x => x.deepCommonality);
 
 
-                    System.Random lrandom = random;
-                    int lvalue = lrandom.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
+                    int lvalue = random.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
 
                     if ((int)thingDef.BaseMarketValue > 0 && thingDef.thingCategories.Contains(ThingCategoryDefOf.ResourcesRaw))
                     {

@@ -57,9 +57,8 @@ namespace RimWorld
                     }
                 }
 
-                System.Random lrandom = random;
                 // The amount also excludes the upper bound: min 2 and max 5 place 2 to 4 units.
-                int lvalue = lrandom.Next(this.Props.ItemSpawnList[listIndex].itemAmountMin, this.Props.ItemSpawnList[listIndex].itemAmountMax);
+                int lvalue = random.Next(this.Props.ItemSpawnList[listIndex].itemAmountMin, this.Props.ItemSpawnList[listIndex].itemAmountMax);
 
                 for (int j = 0; j < lvalue; j++)
                 {
