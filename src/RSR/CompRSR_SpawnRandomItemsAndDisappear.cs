@@ -45,7 +45,7 @@ namespace RSR
 
                 // Value budget for this drop; Random.Next excludes the upper bound, so the
                 // defaults give 200 to 499.
-                int    lvalue = random.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
+                int valueBudget = random.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
 
                 // Market value is truncated to an int, so values below 1 count as 0. Those defs,
                 // and any def outside the raw resources category, get only the single unit placed
@@ -55,7 +55,7 @@ namespace RSR
                     // Starting at 2 sets the count: with a budget of 300 and a value of 2, 300 / 2
                     // = 150, so 148 units are placed here and 149 in all with the one below. With
                     // a value of 200, 300 / 200 = 1 and this loop places nothing.
-                    for (int j = 2; j < lvalue / (int)thingDef.BaseMarketValue; j++)
+                    for (int j = 2; j < valueBudget / (int)thingDef.BaseMarketValue; j++)
                     {
                         GenPlace.TryPlaceThing(ThingMaker.MakeThing(thingDef, null), this.parent.Position, this.parent.Map, ThingPlaceMode.Near);
                     }
@@ -84,11 +84,11 @@ namespace RSR
                     var thingDef = DefDatabase<ThingDef>.AllDefsListForReading.RandomElementByWeight(x => x.deepCommonality);
 
 
-                    int lvalue = random.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
+                    int valueBudget = random.Next(this.Props.minValuePerDrop, this.Props.maxValuePerDrop);
 
                     if ((int)thingDef.BaseMarketValue > 0 && thingDef.thingCategories.Contains(ThingCategoryDefOf.ResourcesRaw))
                     {
-                        for (int j = 2; j < lvalue / (int)thingDef.BaseMarketValue; j++)
+                        for (int j = 2; j < valueBudget / (int)thingDef.BaseMarketValue; j++)
                         {
                             GenPlace.TryPlaceThing(ThingMaker.MakeThing(thingDef, null), this.parent.Position, this.parent.Map, ThingPlaceMode.Near);
                         }

@@ -58,9 +58,9 @@ namespace RimWorld
                 }
 
                 // The amount also excludes the upper bound: min 2 and max 5 place 2 to 4 units.
-                int lvalue = random.Next(this.Props.ItemSpawnList[listIndex].itemAmountMin, this.Props.ItemSpawnList[listIndex].itemAmountMax);
+                int amount = random.Next(this.Props.ItemSpawnList[listIndex].itemAmountMin, this.Props.ItemSpawnList[listIndex].itemAmountMax);
 
-                for (int j = 0; j < lvalue; j++)
+                for (int j = 0; j < amount; j++)
                 {
                     GenPlace.TryPlaceThing(ThingMaker.MakeThing(thingDef, null), this.parent.Position, this.parent.Map, ThingPlaceMode.Near);
                 }
