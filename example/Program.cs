@@ -12,11 +12,11 @@ DrawWindow();
 
 XmlDocument defs = new XmlDocument();
 defs.LoadXml("<Defs />");
-foreach (XmlElement def in Read("Defs"))
+foreach (XmlElement def in XmlObjects.ReadFolder(Path.Combine(args[0], "Defs")))
 {
     defs.DocumentElement.AppendChild(defs.ImportNode(def, true));
 }
-foreach (XmlElement operation in Read("Patches"))
+foreach (XmlElement operation in XmlObjects.ReadFolder(Path.Combine(args[0], "Patches")))
 {
     Console.WriteLine("Patch applied: " + ((PatchOperation)XmlObjects.Make(operation, typeof(PatchOperation))).Apply(defs));
 }
@@ -61,6 +61,3 @@ void DrawWindow()
     mod.DoSettingsWindowContents(new Rect());
     Listing_Standard.Drawn.ForEach(Console.WriteLine);
 }
-
-IEnumerable<XmlElement> Read(string folder) => Directory.GetFiles(Path.Combine(args[0], folder), "*.xml").Order()
-    .SelectMany(file => XmlObjects.Load(file).ChildNodes.OfType<XmlElement>());

@@ -86,12 +86,9 @@ namespace Verse
         // class of its assembly, in place of those of the start before.
         public static List<Mod> LoadMod(ModContentPack content, Assembly assembly)
         {
-            foreach (string file in Directory.GetFiles(Path.Combine(content.RootDir, "Languages/English/Keyed"), "*.xml"))
+            foreach (XmlElement entry in XmlObjects.ReadFolder(Path.Combine(content.RootDir, "Languages/English/Keyed")))
             {
-                foreach (XmlElement entry in XmlObjects.Load(file).ChildNodes.OfType<XmlElement>())
-                {
-                    Translator.keyed[entry.Name] = entry.InnerText;
-                }
+                Translator.keyed[entry.Name] = entry.InnerText;
             }
             runningMods = assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Mod))).Select(t => (Mod)Activator.CreateInstance(t, content)).ToList();
             return runningMods;

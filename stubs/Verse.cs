@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -141,6 +142,10 @@ namespace Verse
             doc.Load(file);
             return doc.DocumentElement;
         }
+
+        // The top elements of each XML file in the folder, the files in name order.
+        public static IEnumerable<XmlElement> ReadFolder(string folder) => Directory.GetFiles(folder, "*.xml").OrderBy(file => file, StringComparer.Ordinal)
+            .SelectMany(file => Load(file).ChildNodes.OfType<XmlElement>());
 
         // Makes each def before filling any, so that a def-typed field can name any def by defName.
         public static void LoadDefs(XmlDocument doc)
